@@ -487,7 +487,6 @@ namespace ABB.Robotics.Tps.HotEdit
 
 				//resources
 				pen.Dispose();			
-				e.Graphics.Dispose();
 			}
 			catch(System.Exception ex)
 			{

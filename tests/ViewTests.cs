@@ -209,6 +209,11 @@ public class ViewTests : IDisposable
 			view.DrawToBitmap(bitmap, new Rectangle(Point.Empty, view.Size));
 			Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(300, 23).ToArgb());
 			Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(10, 10).ToArgb());
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+			{
+				typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { new PaintEventArgs(graphics, view.ClientRectangle) });
+				graphics.Clear(Color.Red);
+			}
 		}
 	}
 }
