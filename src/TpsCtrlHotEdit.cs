@@ -68,9 +68,9 @@ namespace ABB.Robotics.Tps.HotEdit
 		/// <summary>
 		/// The program of this task was changed by another client.
 		/// </summary>
-		public void ShowProgramChangeMessage2()
+		public void ShowRemoteProgramChangeMessage()
 		{
-			ShowMessage("CTRLHE_TXT_PRGCHANGED2");
+			ShowMessage("CTRLHE_TXT_PRGCHANGEDREMOTE");
 		}
 
 		private void ShowMessage(string key)

@@ -275,7 +275,7 @@ namespace ABB.Robotics.Tps.HotEdit
 				{
 					if (RemoteChange && _ctrlHotEdit!=null)
 					{
-						_ctrlHotEdit.ShowProgramChangeMessage2();
+						_ctrlHotEdit.ShowRemoteProgramChangeMessage();
 					}
 					_programChanged = false;
 				}
