@@ -50,8 +50,8 @@ namespace ABB.Robotics.Tps.HotEdit
 		private CommandBar				_cmdBar				= null;
 		private System.Windows.Forms.PictureBox _icon		= null;
 
-		private System.Windows.Forms.Label _infoLabel1		= null;
-		private System.Windows.Forms.Label _infoLabel2		= null;
+		private System.Windows.Forms.Label _titleLabel		= null;
+		private System.Windows.Forms.Label _taskQuestionLabel	= null;
 
 		/// <summary>
 		/// True when the program changed while the view was inactive. It is consumed by Activate.
@@ -177,21 +177,21 @@ namespace ABB.Robotics.Tps.HotEdit
 
 				Left = 1;
 			
-				_infoLabel1					=	new System.Windows.Forms.Label();
-				_infoLabel1.Location		= 	new Point(27,3);
-				_infoLabel1.ClientSize		= 	new Size(600,16);
-				_infoLabel1.Font			=	TpsFont.Font10b;
-				_infoLabel1.Text 			=   _tpsRM.GetString("VIEWHE_TXT_TITLE");
+				_titleLabel					=	new System.Windows.Forms.Label();
+				_titleLabel.Location		= 	new Point(27,3);
+				_titleLabel.ClientSize		= 	new Size(600,16);
+				_titleLabel.Font			=	TpsFont.Font10b;
+				_titleLabel.Text 			=   _tpsRM.GetString("VIEWHE_TXT_TITLE");
 			
-				Controls.Add(_infoLabel1);
+				Controls.Add(_titleLabel);
 			
-				_infoLabel2					=	new System.Windows.Forms.Label();
-				_infoLabel2.Location		= 	new Point(10,35);
-				_infoLabel2.ClientSize		= 	new Size(600,16);
-				_infoLabel2.Font			=	TpsFont.Font10b;
-				_infoLabel2.Text 			=   _tpsRM.GetString("VIEWHE_TXT_TASKQ");
+				_taskQuestionLabel			=	new System.Windows.Forms.Label();
+				_taskQuestionLabel.Location	= 	new Point(10,35);
+				_taskQuestionLabel.ClientSize	= 	new Size(600,16);
+				_taskQuestionLabel.Font		=	TpsFont.Font10b;
+				_taskQuestionLabel.Text 	=   _tpsRM.GetString("VIEWHE_TXT_TASKQ");
 
-				Controls.Add(_infoLabel2);
+				Controls.Add(_taskQuestionLabel);
 
 				_icon						=	new System.Windows.Forms.PictureBox();
 				_icon.Location				=	new Point(4,3);
@@ -404,7 +404,7 @@ namespace ABB.Robotics.Tps.HotEdit
 				Controls.Add(_ctrlHotEdit);
 				_ctrlHotEdit.BringToFront();
 
-				_infoLabel1.Text = string.Format(_tpsRM.GetString("VIEWHE_TXT_TASKTITLE"), _taskList.SelectedItem.Text);
+				_titleLabel.Text = string.Format(_tpsRM.GetString("VIEWHE_TXT_TASKTITLE"), _taskList.SelectedItem.Text);
 
 				if (this != null && _tafViewSite!= null)
 				{
@@ -416,8 +416,8 @@ namespace ABB.Robotics.Tps.HotEdit
 				// must not be disposed any earlier.
 				_taskList.Dispose();
 				_taskList = null;
-				_infoLabel2.Dispose();
-				_infoLabel2 = null;
+				_taskQuestionLabel.Dispose();
+				_taskQuestionLabel = null;
 				_cmdBar.Dispose();
 				_cmdBar = null;
 			}
