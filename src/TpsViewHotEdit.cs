@@ -248,7 +248,7 @@ namespace ABB.Robotics.Tps.HotEdit
 				}
 				else if (taskCnt==0)
 				{
-					GTPUMessageBox.Show((System.Windows.Forms.Control)this, new MessageBoxEventHandler(_closeHotEdit), _tpsRM.GetString("VIEWRCO_TXT_NOTASKMSG"), _tpsRM.GetString("COMMON_TXT_NOTASKCAP"), MessageBoxIcon.Exclamation, MessageBoxButtons.OK);
+					GTPUMessageBox.Show(this, new MessageBoxEventHandler(_closeHotEdit), _tpsRM.GetString("VIEWRCO_TXT_NOTASKMSG"), _tpsRM.GetString("COMMON_TXT_NOTASKCAP"), MessageBoxIcon.Exclamation, MessageBoxButtons.OK);
 					
 				}
 			}
@@ -374,8 +374,7 @@ namespace ABB.Robotics.Tps.HotEdit
 
 			if (_theTask == null)
 			{
-				ABB.Robotics.Dcl.Rapid.TaskInfo info = new TaskInfo(name);
-				_theTask = new ABB.Robotics.Dcl.Rapid.Task(info);
+				_theTask = new ABB.Robotics.Dcl.Rapid.Task(new TaskInfo(name));
 				Subscribe(_theTask, true);
 			}
 		}
@@ -406,7 +405,7 @@ namespace ABB.Robotics.Tps.HotEdit
 
 				_titleLabel.Text = string.Format(_tpsRM.GetString("VIEWHE_TXT_TASKTITLE"), _taskList.SelectedItem.Text);
 
-				if (this != null && _tafViewSite!= null)
+				if (_tafViewSite!= null)
 				{
 					TacContainerContext context = _viewContext;
 					_tafViewSite.SetTaskBarButtonText(ref context, _taskList.SelectedItem.Text + " : \nHotEdit");
