@@ -14,7 +14,7 @@ using TaskList = ABB.Robotics.Tps.Windows.Forms.ListView;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs of TpsViewHotEdit, each against its own virtual controller file.
+/// Tests of TpsViewHotEdit, each against its own virtual controller file.
 /// </summary>
 public class ViewTests : IDisposable
 {
